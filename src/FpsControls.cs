@@ -1,0 +1,9 @@
+using UnityEngine;
+
+namespace Assets.Scripts.Controllers
+{
+    public class FpsControls : MonoBehaviour
+    {
+        public float SensivityMult = 1f;
+    }
+}

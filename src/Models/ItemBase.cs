@@ -1,0 +1,8 @@
+namespace Assets.Scripts.Models
+{
+    public class ItemBase
+    {
+        public string Name;
+        public int CurrentDurability;
+    }
+}

@@ -1,0 +1,8 @@
+namespace Assets.Scripts.Models
+{
+    public class ItemHolder
+    {
+        public ItemBase Item;
+        public int Amount;
+    }
+}
