@@ -13,7 +13,7 @@ namespace Assets.Scripts.Controllers
 {
     public class SaveLoadManager : MonoBehaviour
     {
-        public Assets.Scripts.Models.PlayerSaveItemModel CurrentProgress;
+        public PlayerSaveItemModel CurrentProgress;
         private GameManager _gameManager;
 
         public void Init(GameManager gameManager)
@@ -782,14 +782,14 @@ namespace Assets.Scripts.Controllers
         public static byte[] GetBytes(string str)
         {
             byte[] bytes = new byte[str.Length * sizeof(char)];
-            System.Buffer.BlockCopy(str.ToCharArray(), 0, bytes, 0, bytes.Length);
+            Buffer.BlockCopy(str.ToCharArray(), 0, bytes, 0, bytes.Length);
             return bytes;
         }
 
         public static string GetString(byte[] bytes)
         {
             char[] chars = new char[bytes.Length / sizeof(char)];
-            System.Buffer.BlockCopy(bytes, 0, chars, 0, bytes.Length);
+            Buffer.BlockCopy(bytes, 0, chars, 0, bytes.Length);
             return new string(chars);
         }
     }
