@@ -74,7 +74,7 @@ namespace Assets.Scripts.Controllers
             var islandStartPosition = GameObject.FindWithTag("AnotherIslandStartPosition");
 
             if (islandStartPosition != null)
-                islandStartPosition.gameObject.SetActive(false);
+                islandStartPosition.SetActive(false);
 
 
             if (PlayerPrefs.HasKey("DrawDistance"))

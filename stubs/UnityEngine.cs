@@ -38,11 +38,6 @@ namespace UnityEngine
 
         public bool activeSelf { get; private set; } = true;
 
-        public GameObject gameObject
-        {
-            get { return this; }
-        }
-
         public static GameObject FindWithTag(string tag)
         {
             return Scene.FirstOrDefault(o => o.activeSelf && o.tag == tag);
