@@ -198,7 +198,7 @@ namespace Assets.Scripts.Controllers
                     }
                 }
 
-                for (int i = 0; i < 5; i++)
+                for (int i = 0; i < player.Inventory.QuickSlots.Count; i++)
                 {
                     if (this.CurrentProgress.PlayerInventory.ItemsInQuickSlots != null &&
                         this.CurrentProgress.PlayerInventory.ItemsInQuickSlots.ContainsKey(i.ToString()))
@@ -428,7 +428,7 @@ namespace Assets.Scripts.Controllers
                     }
                 }
 
-                for (int i = 0; i < 5; i++)
+                for (int i = 0; i < player.Inventory.QuickSlots.Count; i++)
                 {
                     if (this.CurrentProgress.PlayerInventory.ItemsInQuickSlots != null &&
                         this.CurrentProgress.PlayerInventory.ItemsInQuickSlots.ContainsKey(i.ToString()))
